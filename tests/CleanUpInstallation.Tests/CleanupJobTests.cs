@@ -233,4 +233,13 @@ public class CleanupJobTests
         AssertKeys(box, true, LegacyKeys, CurrentKeys, EdocKeys, GhostScriptKeys);
         Assert.All(Folders, f => Assert.True(Directory.Exists(Path.Combine(box.Work, f))));
     }
+
+    [Fact]
+    public void HelpIsHeadedWithTheProductVersionAndCopyright()
+    {
+        using var box = new Sandbox();
+
+        Assert.StartsWith("CYTEREN 8.1.1.17\nCopyright CYTEREN GmbH\n", box.Run(null, "--help").Err);
+        Assert.Equal("CYTEREN 8.1.1.17", box.Run(null, "--version").Err.Trim());
+    }
 }
