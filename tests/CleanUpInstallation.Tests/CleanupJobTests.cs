@@ -199,6 +199,24 @@ public class CleanupJobTests
     }
 
     [Fact]
+    public void ServicesAreStoppedOnlyWithExecuteAndUnregisteredOnesSkipped()
+    {
+        using var box = Seed();
+        const string tapiSrv = @"LocalMachine\SYSTEM\CurrentControlSet\Services\TapiSrv";
+        box.Set(tapiSrv, "Status", "Running");
+
+        var report = box.Run("\n");
+        Assert.Contains("|INFO|CleanUpInstallation.ServiceUtils|Stop TapiSrv service", report.Log);
+        Assert.Equal("Running", box.Get(tapiSrv, "Status"));
+
+        var execute = box.Run("\n", "-x");
+        Assert.Contains("Status TapiSrv: Stopped", execute.Log);
+        Assert.Equal("Stopped", box.Get(tapiSrv, "Status"));
+        Assert.Contains("Service SfTechGrp.TspRegistrySrv was not found", execute.Log);
+        Assert.False(box.HasKey(CurrentKeys[0]));
+    }
+
+    [Fact]
     public void QuietWritesOnlyTheLogAndVerboseShowsDebugLines()
     {
         using var box = Seed();
