@@ -62,8 +62,6 @@ sealed class Sandbox : IDisposable
         return Path.Combine(new[] { Store, parts[0] }.Concat(parts.Skip(1).Select(p => p.ToLowerInvariant())).ToArray());
     }
 
-    public void AddKey(string key) => Directory.CreateDirectory(KeyFolder(key));
-
     public bool HasKey(string key) => Directory.Exists(KeyFolder(key));
 
     /// <summary>Sets a string value, or a DWORD for an int.</summary>
@@ -72,7 +70,7 @@ sealed class Sandbox : IDisposable
         var values = Values(key) ?? new XElement("values");
         values.Elements().Where(v => (string)v.Attribute("name") == name).Remove();
         values.Add(new XElement("value", new XAttribute("name", name), new XAttribute("type", value is int ? "int" : "string"), value));
-        AddKey(key);
+        Directory.CreateDirectory(KeyFolder(key));
         File.WriteAllText(Path.Combine(KeyFolder(key), "values.xml"), values.ToString());
     }
 
