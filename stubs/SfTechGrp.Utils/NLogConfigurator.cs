@@ -69,12 +69,7 @@ namespace SfTechGrp.Utils.Utils
         /// </summary>
         public static void SetLogLevel(NLogLevel logLevel)
         {
-            var config = LogManager.Configuration;
-            if (config == null)
-            {
-                return;
-            }
-            foreach (var rule in config.LoggingRules)
+            foreach (var rule in LogManager.Configuration.LoggingRules)
             {
                 rule.SetLoggingLevels(LogLevel.FromOrdinal((int)logLevel), LogLevel.Fatal);
             }

@@ -171,7 +171,7 @@ public class CleanupJobTests
 
         Assert.All(Folders, f => Assert.False(Directory.Exists(Path.Combine(box.Work, f)), f));
         Assert.True(File.Exists(Path.Combine(box.Work, "Other", "file.txt")));
-        Assert.Contains("Removed directory " + Path.Combine("MAYComputer"), result.Log);
+        Assert.Contains("Removed directory MAYComputer", result.Log);
     }
 
     [Fact]
@@ -180,7 +180,6 @@ public class CleanupJobTests
         using var box = new Sandbox();
         var program = Path.Combine(box.Root, "CYTEREN");
         File.Copy("/bin/sleep", program);
-        Process.Start("chmod", "+x \"" + program + "\"")!.WaitForExit();
         using var process = Process.Start(program, "120")!;
         try
         {
