@@ -71,14 +71,14 @@ namespace CleanUpInstallation
 
 			try
 			{
-				var localMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-				var classesRoot = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry64);
-				var classesRootUpgradeCodeKey = classesRoot.OpenSubKey(UpgradeCodeRegistryKey, true);
+				using var localMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+				using var classesRoot = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry64);
+				using var classesRootUpgradeCodeKey = classesRoot.OpenSubKey(UpgradeCodeRegistryKey, true);
 				var upgradeCodeKey = classesRootUpgradeCodeKey?.OpenSubKey(upgradeCodeRegistryString, true);
 				// HKCR is checked first, then the HKLM Installer UpgradeCodes key as a fallback.
 				if (upgradeCodeKey == null)
 				{
-					var localMachineClassesRootUpgradeCodeKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UpgradeCodes", true);
+					using var localMachineClassesRootUpgradeCodeKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UpgradeCodes", true);
 					upgradeCodeKey = localMachineClassesRootUpgradeCodeKey?.OpenSubKey(upgradeCodeRegistryString, true);
 					if (upgradeCodeKey == null)
 					{
@@ -86,6 +86,7 @@ namespace CleanUpInstallation
 						return;
 					}
 				}
+				using var openUpgradeCodeKey = upgradeCodeKey;
 
 				// Each value name under the UpgradeCode key is a packed product code of an
 				// installed product.
@@ -97,7 +98,7 @@ namespace CleanUpInstallation
 					RemoveMsiRemainsFromRegistryProductCode(installedProductKey, executeCleanUp);
 					try
 					{
-						var uninstallKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
+						using var uninstallKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
 						// Uninstall entries use the braced, unpacked form, for example
 						// {3A283541-60EB-4D80-9E09-0CD4CAA06013}.
 						var subKeyToRemove = "{" + installedProductCode + "}";
@@ -115,7 +116,7 @@ namespace CleanUpInstallation
 					try
 					{
 						// The same entry is also tried under the 32-bit WOW6432Node view.
-						var uninstallKey = localMachine64.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall", true);
+						using var uninstallKey = localMachine64.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall", true);
 						var subKeyToRemove = "{" + installedProductCode + "}";
 						Logger.Info($"Remove key {uninstallKey}\\{subKeyToRemove}");
 						if (executeCleanUp)
@@ -142,7 +143,7 @@ namespace CleanUpInstallation
 
 				try
 				{
-					var localMachineClassesRootUpgradeCodeKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UpgradeCodes", true);
+					using var localMachineClassesRootUpgradeCodeKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UpgradeCodes", true);
 					Logger.Info($"Remove key {localMachineClassesRootUpgradeCodeKey}\\{upgradeCodeRegistryString}");
 					if (executeCleanUp)
 					{
@@ -152,7 +153,7 @@ namespace CleanUpInstallation
 				}
 				catch (Exception) { }
 			}
-			catch (Exception) { }
+			catch (Exception e) { Logger.Error(e.Message); }
 		}
 
 		//Registry key structure
@@ -163,10 +164,10 @@ namespace CleanUpInstallation
 		//additional keys see https://learn.microsoft.com/de-de/windows/win32/msi/uninstalling-applications
 		private static void RemoveMsiRemainsFromRegistryProductCode(string registryProductCode, bool executeCleanUp)
 		{
-			var classesRoot = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry64);
+			using var classesRoot = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry64);
 			try
 			{
-				var featuresKey = classesRoot.OpenSubKey(FeaturesRegistryKey, true);
+				using var featuresKey = classesRoot.OpenSubKey(FeaturesRegistryKey, true);
 				Logger.Info($"Remove key {featuresKey}\\{registryProductCode}");
 				if (executeCleanUp)
 				{
@@ -180,7 +181,7 @@ namespace CleanUpInstallation
 
 			try
 			{
-				var productsKey = classesRoot.OpenSubKey(ProductsRegistryKey, true);
+				using var productsKey = classesRoot.OpenSubKey(ProductsRegistryKey, true);
 				Logger.Info($"Remove key {productsKey}\\{registryProductCode}");
 				if (executeCleanUp)
 				{
@@ -192,8 +193,8 @@ namespace CleanUpInstallation
 
 			try
 			{
-				var localMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-				var installerUserDataKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UserData");
+				using var localMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+				using var installerUserDataKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UserData");
 				if (installerUserDataKey == null)
 				{
 					// Installer key not found, skip
@@ -207,7 +208,7 @@ namespace CleanUpInstallation
 					var installProductsSubkey = installerUserKeyData + "\\Components";
 					try
 					{
-						var installProductsKey = installerUserDataKey.OpenSubKey(installProductsSubkey, true);
+						using var installProductsKey = installerUserDataKey.OpenSubKey(installProductsSubkey, true);
 						if (installProductsKey != null)
 						{
 							var componentsSubKeys = installProductsKey.GetSubKeyNames();
@@ -216,7 +217,7 @@ namespace CleanUpInstallation
 							var removeKeys = new List<string>();
 							foreach (var subKey in componentsSubKeys)
 							{
-								var subkey = installProductsKey.OpenSubKey(subKey);
+								using var subkey = installProductsKey.OpenSubKey(subKey);
 								// A component belongs to the product if it has a value named after
 								// the packed product code.
 								var subKeyValue = subkey?.GetValue(registryProductCode);
@@ -245,7 +246,7 @@ namespace CleanUpInstallation
 					try
 					{
 						var installProductsSubkeyTwo = installerUserKeyData + "\\Products";
-						var installProductsKeyTwo = installerUserDataKey.OpenSubKey(installProductsSubkeyTwo, true);
+						using var installProductsKeyTwo = installerUserDataKey.OpenSubKey(installProductsSubkeyTwo, true);
 						if (installProductsKeyTwo != null)
 						{
 							try

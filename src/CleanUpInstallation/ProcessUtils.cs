@@ -29,6 +29,7 @@ namespace CleanUpInstallation
 
 				foreach (Process process in processes)
 				{
+					using var ownedProcess = process;
 					try
 					{
 						// Logged even in simulation mode, so the log shows which processes would

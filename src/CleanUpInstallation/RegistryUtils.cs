@@ -18,7 +18,7 @@ namespace CleanUpInstallation
         {
             // Registry64 is forced so that on 64-bit Windows the native hive is cleaned and not
             // the WOW6432Node redirected view.
-            var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
+            using var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
             try
             {
                 // This opens read-only only to test that the key exists. A missing key returns
@@ -52,7 +52,7 @@ namespace CleanUpInstallation
         /// </summary>
         internal static void RemoveKeyByValueMatchInSubKey(RegistryHive hive, string subKeyName, string valueSubKey, string valueName, Regex regex, bool executeCleanUp)
         {
-            var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
+            using var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
             try
             {
                 var subKey1 = baseKey.OpenSubKey(subKeyName);
@@ -96,11 +96,11 @@ namespace CleanUpInstallation
 
         /// <summary>
         /// Checks only the direct children of the hive root against regex. Any exception ends the
-        /// loop silently, so keys after the failing one are not processed.
+        /// loop and is logged as an error, so keys after the failing one are not processed.
         /// </summary>
         internal static void RemoveSubKeysByNameMatch(RegistryHive hive, Regex regex, bool executeCleanUp)
         {
-            var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
+            using var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
             try
             {
                 var subKeyNames = baseKey.GetSubKeyNames();
@@ -117,17 +117,18 @@ namespace CleanUpInstallation
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Error(e.Message);
             }
         }
 
         internal static void RemoveSubKeysByValueMatch(RegistryHive hive, string parentSubKeyName, string valueName, Regex regex, bool executeCleanUp)
         {
-            var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
+            using var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
             // An empty parent name works on the hive root itself. Otherwise the parent is opened
             // writable, because DeleteSubKeyTree needs write access on the parent.
-            var parentKey = string.IsNullOrEmpty(parentSubKeyName) ? baseKey : baseKey.OpenSubKey(parentSubKeyName, true);
+            using var parentKey = string.IsNullOrEmpty(parentSubKeyName) ? baseKey : baseKey.OpenSubKey(parentSubKeyName, true);
             if (parentKey == null)
             {
                 return;
@@ -161,8 +162,9 @@ namespace CleanUpInstallation
                     Logger.Info(@"Removed key " + parentSubKeyName + "\\" + subKeyName);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Error(e.Message);
             }
         }
 
@@ -177,6 +179,7 @@ namespace CleanUpInstallation
             {
                 return;
             }
+            using var openedKey = key != parentKey ? key : null;
 
             try
             {
@@ -204,8 +207,9 @@ namespace CleanUpInstallation
                     Logger.Info(@"Removed key " + parentSubKeyName + "\\" + subKeyName);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Error(e.Message);
             }
         }
 
@@ -215,7 +219,8 @@ namespace CleanUpInstallation
         /// </summary>
         internal static void RemoveSubKeysByValueMatchInSubKey(RegistryHive hive, string parentSubKeyName, string valueSubKey, string valueName, Regex regex, bool executeCleanUp)
         {
-            var parentKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64).OpenSubKey(parentSubKeyName, true);
+            using var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
+            using var parentKey = baseKey.OpenSubKey(parentSubKeyName, true);
             if (parentKey == null)
             {
                 return;
@@ -247,14 +252,14 @@ namespace CleanUpInstallation
                     Logger.Info(@"Removed key " + parentSubKeyName + "\\" + subKeyName);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Error(e.Message);
             }
         }
 
         /// <summary>
-        /// This works like RemoveKey(hive, ...) but starts from an already opened parent, and
-        /// errors are swallowed without logging.
+        /// This works like RemoveKey(hive, ...) but starts from an already opened parent.
         /// </summary>
         internal static void RemoveKey(RegistryKey parentKey, string subKeyName, bool executeCleanUp)
         {
@@ -274,8 +279,9 @@ namespace CleanUpInstallation
                 parentKey.DeleteSubKeyTree(subKeyName);
                 Logger.Info($@"Removed key {parentKey}\{subKeyName}");
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Error(e.Message);
             }
         }
 
@@ -285,7 +291,7 @@ namespace CleanUpInstallation
             {
                 // The key is opened writable, because DeleteValue would fail on a read-only
                 // handle.
-                var subKey = parentKey.OpenSubKey(subKeyName, true);
+                using var subKey = parentKey.OpenSubKey(subKeyName, true);
                 if (subKey == null)
                 {
                     return;
@@ -307,8 +313,9 @@ namespace CleanUpInstallation
                 subKey.DeleteValue(valueName);
                 Logger.Info($@"Removed value {subKey}\{valueName}");
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Error(e.Message);
             }
         }
 
@@ -318,10 +325,10 @@ namespace CleanUpInstallation
         /// </summary>
         internal static void RemoveValue(RegistryHive hive, string subKeyName, string valueName, bool executeCleanUp)
         {
-            var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
+            using var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
             try
             {
-                var subKey = baseKey.OpenSubKey(subKeyName, true);
+                using var subKey = baseKey.OpenSubKey(subKeyName, true);
                 if (subKey == null)
                 {
                     return;
@@ -339,8 +346,9 @@ namespace CleanUpInstallation
                 subKey.DeleteValue(valueName);
                 Logger.Info($@"Removed value {subKey}\{valueName}");
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Error(e.Message);
             }
         }
     }

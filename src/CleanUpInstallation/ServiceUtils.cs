@@ -50,7 +50,7 @@ namespace CleanUpInstallation
         {
             try
             {
-                var service = new ServiceController(serviceName) {Site = null};
+                using var service = new ServiceController(serviceName) {Site = null};
                 var timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
                 var status = service.Status;
