@@ -1,3 +1,4 @@
+using Buildcnt;
 using CleanUpInstallation;
 using CommandLine;
 
@@ -18,7 +19,7 @@ class Program
 			{
 				//We also want to see console output and not only write to log file.
 				MyLoggerConfigurator.ConfigureLogging(!options.Quiet, options.Verbose);
-				logger.Info("CleanUp CYTEREN v8.1.1.17");
+				logger.Info("CleanUp CYTEREN v" + SBuildCnt.ASSEMBLY_VERSION);
 
 				if (!options.Quiet)
 				{

@@ -36,12 +36,12 @@ namespace CleanUpInstallation
 
 			if (cleanBlackjack)
 			{
-				RemoveMsiRegistryKeys("18ba1d40-0697-44e4-9388-11afc931cf2c", executeCleanUp);  //CYTEREN UC Client UpgradeCode (Blackjack / 8.0.0.57 – 8.0.1.170) 
-				RemoveMsiRegistryKeys("bf07f77c-76e9-4131-8cf1-d988888a5998", executeCleanUp);  //SfTechGrp.TspProvider UpgradeCode - Blackjack Version update
-				RemoveMsiRegistryKeys("3bd736d3-208c-4353-92d9-c3dbaf7fb352", executeCleanUp);  //SfTechGrp.TspProvider UpgradeCode - EarlyAccess Packages after
+				RemoveMsiRegistryKeys(CYTEREN.Bootstrapper.UI.Constants.UpgradeCodeApp, executeCleanUp);  //CYTEREN UC Client UpgradeCode (Blackjack / 8.0.0.57 – 8.0.1.170) 
+				RemoveMsiRegistryKeys(CYTEREN.Bootstrapper.UI.Constants.UpgradeCodeFaxPrinter, executeCleanUp);  //SfTechGrp.TspProvider UpgradeCode - Blackjack Version update
+				RemoveMsiRegistryKeys(CYTEREN.Bootstrapper.UI.Constants.UpgradeCodeOutlookAddIn, executeCleanUp);  //SfTechGrp.TspProvider UpgradeCode - EarlyAccess Packages after
 				
-				RemoveMsiRegistryKeys("d66af14b-ba4c-4161-8e0c-66ef2ce2c999", executeCleanUp);  //CYTEREN UC Client UpgradeCode (Blackjack earlier release, 8.0.0.23 and maybe 8.0.0.34)
-				RemoveMsiRegistryKeys("d34c5a94-4261-4c33-a539-b6d5bc88a7df", executeCleanUp);  //SfTechGrp.TspProvider UpgradeCode - EarlyAccess Paket 20230615 to Blackjack Version update
+				RemoveMsiRegistryKeys(CYTEREN.Bootstrapper.UI.Constants.UpgradeCodeBundle, executeCleanUp);  //CYTEREN UC Client UpgradeCode (Blackjack earlier release, 8.0.0.23 and maybe 8.0.0.34)
+				RemoveMsiRegistryKeys(CYTEREN.Updater.Bootstrapper.Constants.UpgradeCode, executeCleanUp);  //SfTechGrp.TspProvider UpgradeCode - EarlyAccess Paket 20230615 to Blackjack Version update
 
 				//Since 8.x.x.x both apps CYTEREN and SfTechGrp.Tsp use the same UpgradeCode. Only the AI package contains the file with the target version as name.
 				RemoveMsiRegistryKeys(UpgradeCodeSfTechGrpTsp, executeCleanUp);

@@ -1,4 +1,5 @@
 using System;
+using Buildcnt;
 
 namespace CleanUpInstallation
 {
@@ -24,7 +25,7 @@ namespace CleanUpInstallation
 				switch (product)
 				{
 					case "all":
-						Logger.Info("Handle all versions <=7.x and 8.0.0.x - 8.1.1.17, eDocPrintPro and GhostScript");
+						Logger.Info("Handle all versions <=7.x and 8.0.0.x - " + SBuildCnt.ASSEMBLY_VERSION + ", eDocPrintPro and GhostScript");
 						cleanLegacy = true;
 						cleanBlackjack = true;
 						cleanEdocPrintPro = true;
@@ -35,7 +36,7 @@ namespace CleanUpInstallation
 						cleanLegacy = true;
 						break;
 					case "current":
-						Logger.Info("Handle versions 8.0.0.x - 8.1.1.17");
+						Logger.Info("Handle versions 8.0.0.x - " + SBuildCnt.ASSEMBLY_VERSION);
 						cleanBlackjack = true;
 						break;
 					case "edoc":
