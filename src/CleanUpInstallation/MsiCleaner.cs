@@ -78,8 +78,8 @@ namespace CleanUpInstallation
 				// HKCR is checked first, then the HKLM Installer UpgradeCodes key as a fallback.
 				if (upgradeCodeKey == null)
 				{
-					using var localMachineClassesRootUpgradeCodeKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UpgradeCodes", true);
-					upgradeCodeKey = localMachineClassesRootUpgradeCodeKey?.OpenSubKey(upgradeCodeRegistryString, true);
+					using var localMachineUpgradeCodeKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UpgradeCodes", true);
+					upgradeCodeKey = localMachineUpgradeCodeKey?.OpenSubKey(upgradeCodeRegistryString, true);
 					if (upgradeCodeKey == null)
 					{
 						Logger.Debug($"Upgrade code {guidToRemove} / {upgradeCodeRegistryString} not found.");
@@ -90,12 +90,12 @@ namespace CleanUpInstallation
 
 				// Each value name under the UpgradeCode key is a packed product code of an
 				// installed product.
-				foreach (var installedProductKey in upgradeCodeKey.GetValueNames())
+				foreach (var registryProductCode in upgradeCodeKey.GetValueNames())
 				{
-					var installedProductCode = ConvertFromRegistryFormat(installedProductKey);
-					Logger.Debug("Installed product code " + installedProductCode + " / " + installedProductKey);
+					var installedProductCode = ConvertFromRegistryFormat(registryProductCode);
+					Logger.Debug("Installed product code " + installedProductCode + " / " + registryProductCode);
 
-					RemoveMsiRemainsFromRegistryProductCode(installedProductKey, executeCleanUp);
+					RemoveMsiRemainsFromRegistryProductCode(registryProductCode, executeCleanUp);
 					try
 					{
 						using var uninstallKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
@@ -143,12 +143,12 @@ namespace CleanUpInstallation
 
 				try
 				{
-					using var localMachineClassesRootUpgradeCodeKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UpgradeCodes", true);
-					Logger.Info($"Remove key {localMachineClassesRootUpgradeCodeKey}\\{upgradeCodeRegistryString}");
+					using var localMachineUpgradeCodeKey = localMachine64.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UpgradeCodes", true);
+					Logger.Info($"Remove key {localMachineUpgradeCodeKey}\\{upgradeCodeRegistryString}");
 					if (executeCleanUp)
 					{
-						localMachineClassesRootUpgradeCodeKey?.DeleteSubKey(upgradeCodeRegistryString);
-						Logger.Info($"Removed key {localMachineClassesRootUpgradeCodeKey}\\{upgradeCodeRegistryString}");
+						localMachineUpgradeCodeKey?.DeleteSubKey(upgradeCodeRegistryString);
+						Logger.Info($"Removed key {localMachineUpgradeCodeKey}\\{upgradeCodeRegistryString}");
 					}
 				}
 				catch (Exception) { }
@@ -203,24 +203,24 @@ namespace CleanUpInstallation
 				// Walks every SID under UserData so that per-user and per-machine installs are
 				// both covered.
 				var installerUserDataSubKeys = installerUserDataKey.GetSubKeyNames();
-				foreach (var installerUserKeyData in installerUserDataSubKeys)
+				foreach (var userSid in installerUserDataSubKeys)
 				{
-					var installProductsSubkey = installerUserKeyData + "\\Components";
+					var componentsSubkey = userSid + "\\Components";
 					try
 					{
-						using var installProductsKey = installerUserDataKey.OpenSubKey(installProductsSubkey, true);
-						if (installProductsKey != null)
+						using var userDataComponentsKey = installerUserDataKey.OpenSubKey(componentsSubkey, true);
+						if (userDataComponentsKey != null)
 						{
-							var componentsSubKeys = installProductsKey.GetSubKeyNames();
+							var componentsSubKeys = userDataComponentsKey.GetSubKeyNames();
 							// Matches are collected first and deleted afterwards, so the keys are
 							// not removed while they are being enumerated.
 							var removeKeys = new List<string>();
 							foreach (var subKey in componentsSubKeys)
 							{
-								using var subkey = installProductsKey.OpenSubKey(subKey);
+								using var componentKey = userDataComponentsKey.OpenSubKey(subKey);
 								// A component belongs to the product if it has a value named after
 								// the packed product code.
-								var subKeyValue = subkey?.GetValue(registryProductCode);
+								var subKeyValue = componentKey?.GetValue(registryProductCode);
 								if (subKeyValue != null)
 								{
 									removeKeys.Add(subKey);
@@ -231,11 +231,11 @@ namespace CleanUpInstallation
 							{
 								try
 								{
-									Logger.Info($"Remove key {installProductsKey}\\{removeKey}");
+									Logger.Info($"Remove key {userDataComponentsKey}\\{removeKey}");
 									if (executeCleanUp)
 									{
-										installProductsKey.DeleteSubKeyTree(removeKey);
-										Logger.Info($"Removed key {installProductsKey}\\{removeKey}");
+										userDataComponentsKey.DeleteSubKeyTree(removeKey);
+										Logger.Info($"Removed key {userDataComponentsKey}\\{removeKey}");
 									}
 								}
 								catch (Exception) { }
@@ -245,17 +245,17 @@ namespace CleanUpInstallation
 					catch (Exception) { }
 					try
 					{
-						var installProductsSubkeyTwo = installerUserKeyData + "\\Products";
-						using var installProductsKeyTwo = installerUserDataKey.OpenSubKey(installProductsSubkeyTwo, true);
-						if (installProductsKeyTwo != null)
+						var productsSubkey = userSid + "\\Products";
+						using var userDataProductsKey = installerUserDataKey.OpenSubKey(productsSubkey, true);
+						if (userDataProductsKey != null)
 						{
 							try
 							{
-								Logger.Info($"Remove key {installProductsKeyTwo}\\{registryProductCode}");
+								Logger.Info($"Remove key {userDataProductsKey}\\{registryProductCode}");
 								if (executeCleanUp)
 								{
-									installProductsKeyTwo.DeleteSubKeyTree(registryProductCode);
-									Logger.Info($"Removed key {installProductsKeyTwo}\\{registryProductCode}");
+									userDataProductsKey.DeleteSubKeyTree(registryProductCode);
+									Logger.Info($"Removed key {userDataProductsKey}\\{registryProductCode}");
 								}
 							}
 							catch (Exception) { }
@@ -271,23 +271,23 @@ namespace CleanUpInstallation
 		/// Example: 18ba1d40-0697-44e4-9388-11afc931cf2c becomes 04D1AB817960... with each group
 		/// reversed, as seen in the key comments above.
 		/// </summary>
-		public static string ConvertToRegistryFormat(Guid productCode)
+		public static string ConvertToRegistryFormat(Guid guid)
 		{
-			return Reverse(productCode.ToString().ToUpper(), GuidRegistryFormatPattern);
+			return Reverse(guid.ToString().ToUpper(), GuidRegistryFormatPattern);
 		}
 
-		public static string ConvertFromRegistryFormat(string upgradeCode)
+		public static string ConvertFromRegistryFormat(string packedGuid)
 		{
 			// Anything that is not exactly 32 characters, or fails to parse, yields an empty
 			// string instead of throwing.
-			if (string.IsNullOrEmpty(upgradeCode) || upgradeCode.Length != 32)
+			if (string.IsNullOrEmpty(packedGuid) || packedGuid.Length != 32)
 			{
 				return string.Empty;
 			}
 
 			try
 			{
-				var converted = Guid.Parse(Reverse(upgradeCode, GuidRegistryFormatPattern));
+				var converted = Guid.Parse(Reverse(packedGuid, GuidRegistryFormatPattern));
 				return converted.ToString().ToUpper();
 			}
 			catch (Exception)

@@ -55,21 +55,21 @@ namespace CleanUpInstallation
             using var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64);
             try
             {
-                var subKey1 = baseKey.OpenSubKey(subKeyName);
-                if (subKey1 == null)
+                var subKey = baseKey.OpenSubKey(subKeyName);
+                if (subKey == null)
                 {
                     return;
                 }
-                subKey1.Close();
-                var subKey2 = baseKey.OpenSubKey(subKeyName + "\\" + valueSubKey, false);
-                if (subKey2 == null)
+                subKey.Close();
+                var valueKey = baseKey.OpenSubKey(subKeyName + "\\" + valueSubKey, false);
+                if (valueKey == null)
                 {
                     return;
                 }
                 // The "as string" cast turns DWORD, binary and multi-string values into null, so
                 // only REG_SZ and REG_EXPAND_SZ values can match.
-                var value = subKey2.GetValue(valueName) as string;
-                subKey2.Close();
+                var value = valueKey.GetValue(valueName) as string;
+                valueKey.Close();
                 if (value == null)
                 {
                     return;
