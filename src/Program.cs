@@ -15,7 +15,7 @@ class Program
 		// On parse errors or --help, the parser prints its own output and none of the clean steps
 		// run.
 		Parser.Default.ParseArguments<MyOptions>(args)
-			.WithParsed<MyOptions>(options =>
+			.WithParsed(options =>
 			{
 				//We also want to see console output and not only write to log file.
 				MyLoggerConfigurator.ConfigureLogging(!options.Quiet, options.Verbose);

@@ -16,9 +16,8 @@ namespace CleanUpInstallation
 			NLogConfigurator.Configure("CYTEREN GmbH", "CleanUpCyterenApp", writeToLogFile: true, writeToBackupLogFile: 5);
 
 			//Typically done by the application. CYTEREN client does configure it.
-			NLogLevel desiredLogLevel = SfTechGrp.Utils.Utils.NLogLevel.Debug;
 			// File logging is fixed at Debug level, independent of -v.
-			NLogConfigurator.SetLogLevel(desiredLogLevel);
+			NLogConfigurator.SetLogLevel(NLogLevel.Debug);
 
 			//We also want to see console output and not only write to log file.
 			if (!logToConsole)

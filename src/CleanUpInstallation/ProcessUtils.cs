@@ -45,7 +45,7 @@ namespace CleanUpInstallation
 
 						if (!process.WaitForExit(5000))
 						{
-							Logger.Info($"Waited for {5000}ms and the process is still active. The process will now be killed.");
+							Logger.Info("Waited for 5000ms and the process is still active. The process will now be killed.");
 							process.Kill();  // If process is not responding / hangs when closing it may stay as zombie process.
 						}
 					}

@@ -50,7 +50,7 @@ namespace CleanUpInstallation
         {
             try
             {
-                using var service = new ServiceController(serviceName) {Site = null};
+                using var service = new ServiceController(serviceName);
                 var timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
                 var status = service.Status;
